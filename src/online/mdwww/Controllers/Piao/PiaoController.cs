@@ -13,7 +13,6 @@ using BELTETRA.Model.Message;
 using BELTETRA.Model.Other;
 using BELTETRA.QModel;
 using BELTETRA.QModel.MenPiao;
-using BELTETRA.Web.MVC.Attributes;
 using Microsoft.Practices.ServiceLocation;
 using System;
 using System.Collections.Generic;

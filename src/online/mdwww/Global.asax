@@ -1,0 +1,1 @@
+<%@ Application Inherits="BELTETRA.Online.MvcApplication" Language="C#" %>
