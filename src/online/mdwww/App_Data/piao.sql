@@ -21,14 +21,14 @@ create table tkt_orderdetail (orderdetailcode varchar(30) primary key, orderno v
 
 insert into ticket (ticketcode, name, area, tags, tiqiandays, issuit, returnreward, marketprice, sellprice, ishot, islow, isrecommend,
   auditprice, childprice, otherprice, othername, cost) values
-('T0001', '峨眉山', '31', '山水,佛教', 0, 0, 5, 185, 160, '1', '0', '1', 160, 80, 100, '学生票', 140),
+('T0001', '峨眉山', '31', '山水,佛教', 0, 0, 5, 185, 160, '1', '0', '1', 160, 80, 100, '学生票', 75),
 ('T0002', '乐山大佛', '31', '佛教,古迹', 1, 0, 3, 90, 80, '0', '0', '1', 80, 40, null, null, 70),
 ('T0003', '欢乐谷', '31', '主题乐园', 0, 0, 5, 200, 180, '0', '0', '0', 180, 90, null, null, 150),
 ('T0004', '九寨沟', '32', '山水,自然', 2, 0, 10, 220, 190, '0', '0', '1', 190, 95, null, null, 170),
 ('T0005', '黄龙温泉', '32', '山水,温泉', 0, 0, 2, 200, 120, '0', '1', '1', 120, 60, null, null, 100),
 ('T0006', '都江堰', '33', '古迹', 0, 0, 2, 90, 80, '0', '0', '1', 80, 40, null, null, 65),
 ('T0007', '青城山都江堰联票', '33', '山水,古迹', 0, 1, 4, 180, 150, '0', '0', '1', 150, 75, null, null, null);
-insert into suit_quota values ('T0007', 'T0007-1', '青城山', '70', 45), ('T0007', 'T0007-2', '都江堰', '60', 55);
+insert into suit_quota values ('T0007', 'T0007-1', '青城山', '60', 45), ('T0007', 'T0007-2', '都江堰', '50', 55);
 insert into ticket_price select id, current_date + d, sellprice from ticket, generate_series(0, 99) d;
 insert into theme (name) values ('山水'), ('古迹'), ('温泉'), ('主题乐园');
 insert into member values (1011000000, '1011000000', '张三', '13800000000', 500);
