@@ -1,12 +1,13 @@
 using System;
 using System.Configuration;
 using System.Data;
-using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using System.Web.Hosting;
 using BELTETRA.Model.Hotel;
 using Dapper;
 using Npgsql;
@@ -119,11 +120,11 @@ namespace BELTETRA.Core
         }
 
         /// <summary>
-        /// 写错误日志
+        /// 写错误日志(App_Data/error.log)
         /// </summary>
         public static void WriteErrorLog(this Exception ex)
         {
-            Trace.TraceError(ex.ToString());
+            File.AppendAllText(HostingEnvironment.MapPath("~/App_Data/error.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + ex + "\n");
         }
     }
 }

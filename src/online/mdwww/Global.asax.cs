@@ -20,5 +20,10 @@ namespace BELTETRA.Online
                     : t == typeof(IUserAccountService) ? (object)new UserAccountService() : null,
                 t => new object[0]);
         }
+
+        protected void Application_BeginRequest()
+        {
+            Response.Charset = "utf-8";
+        }
     }
 }
