@@ -82,7 +82,7 @@ namespace BELTETRA.Tests
         [InlineData("Name=%E5%B1%B1", "峨眉山,乐山大佛,青城山都江堰联票")]
         [InlineData("Tags=%E5%8F%A4%E8%BF%B9", "乐山大佛,都江堰,青城山都江堰联票")]
         [InlineData("AreaCode=32", "九寨沟,黄龙温泉")]
-        [InlineData("SellPrice=100", "乐山大佛,都江堰")]
+        [InlineData("SellPrice=80", "乐山大佛,都江堰")]
         public void QueryFiltersByEachField(string filter, string names)
         {
             string html = Get("query?" + filter);
