@@ -31,6 +31,19 @@ namespace BELTETRA.Tests
             }
         }
 
+        private static string Points()
+        {
+            return Sql("select points from member where memberid = 1011000000");
+        }
+
+        /// <summary>
+        /// 订单状态和门票订单最小的支付状态，如"2 1"
+        /// </summary>
+        private static string Paid(string orderNo)
+        {
+            return Sql("select state || ' ' || min(paystatus) from orders join tkt_order using (orderno) where orderno = @o group by state", orderNo);
+        }
+
         /// <summary>
         /// 下单，返回订单号
         /// </summary>
@@ -72,7 +85,7 @@ namespace BELTETRA.Tests
             string html = Post("check", "Id=1&BookNum=1,2|2,1|").Content.ReadAsStringAsync().Result;
             Assert.Contains("游玩日期 " + DateTime.Today.ToShortDateString(), html);
             Assert.Contains("成人2人", html);
-            Assert.Contains("可用积分 " + Sql("select points from member where memberid = 1011000000"), html);
+            Assert.Contains("可用积分 " + Points(), html);
             Assert.Contains("name=\"BookPersonInforamtion\" value=\"1,2|2,1|\"", html);
             Assert.Contains("出错了", Post("check", "Id=1").Content.ReadAsStringAsync().Result);
         }
@@ -110,11 +123,11 @@ namespace BELTETRA.Tests
         [Fact]
         public void PayToWithPointsCoveringTheAmountPaysTheOrder()
         {
-            decimal points = decimal.Parse(Sql("select points from member where memberid = 1011000000"));
+            decimal points = decimal.Parse(Points());
             string orderNo = Book(2, "1,1", 80);
             Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Http.GetAsync("PayTo?orderNo=" + orderNo).Result.Headers.Location.ToString());
-            Assert.Equal("2 1", Sql("select state || ' ' || min(paystatus) from orders join tkt_order using (orderno) where orderno = @o group by state", orderNo));
-            Assert.Equal(points - 80, decimal.Parse(Sql("select points from member where memberid = 1011000000")));
+            Assert.Equal("2 1", Paid(orderNo));
+            Assert.Equal(points - 80, decimal.Parse(Points()));
             Assert.Contains("13800000000\t张三您好，您的订单（" + orderNo + "）已付款成功！", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../src/online/mdwww/App_Data/sms.log")));
         }
 
@@ -123,7 +136,7 @@ namespace BELTETRA.Tests
         {
             string orderNo = Book(1, "1,1", 0);
             Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Http.GetAsync("PayTo?Type=1&OrderNo='" + orderNo + "'").Result.Headers.Location.ToString());
-            Assert.Equal("2 1", Sql("select state || ' ' || min(paystatus) from orders join tkt_order using (orderno) where orderno = @o group by state", orderNo));
+            Assert.Equal("2 1", Paid(orderNo));
         }
 
         [Fact]

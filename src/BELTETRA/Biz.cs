@@ -100,9 +100,9 @@ namespace BELTETRA.Biz.MenPiao
         {
             using (var c = DBTools.Open())
             {
-                var param = new { id = Convertor.ToInt(qModel.Id) };
-                DescriptionModel model = c.QueryFirst<DescriptionModel>("select * from ticket where id = @id", param);
-                model.OnLinePiaoQModel = c.QueryFirst<OnLinePiaoQModel>("select * from ticket where id = @id", param);
+                DescriptionModel model = c.Query<DescriptionModel, OnLinePiaoQModel, DescriptionModel>(
+                    "select *, auditprice, childprice, otherprice, othername, cost from ticket where id = @id",
+                    (ticket, price) => { ticket.OnLinePiaoQModel = price; return ticket; }, new { id = Convertor.ToInt(qModel.Id) }, splitOn: "auditprice").First();
                 model.SuitQuotaModel = c.Query<SuitQuotaModel>("select * from suit_quota where ticketcode = @TicketCode order by childcode", new { model.TicketCode }).ToList();
                 return model;
             }
