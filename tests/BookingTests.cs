@@ -15,9 +15,29 @@ namespace BELTETRA.Tests
     /// </summary>
     public class BookingTests
     {
-        private static HttpResponseMessage Post(string url, string form)
+        /// <summary>
+        /// 会员李四的登录Cookie和会话(经Header登录)
+        /// </summary>
+        private static readonly string Member = Login();
+
+        private static string Login()
         {
-            return Http.PostAsync(url, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
+            string cookie = "BELTETRAMember=AccountId=" + Encrypt("1011000001") + "&memberId=" + Encrypt("1011000001");
+            var request = new HttpRequestMessage(HttpMethod.Get, "Header");
+            request.Headers.Add("Cookie", cookie);
+            return cookie + "; " + Http.SendAsync(request).Result.Headers.GetValues("Set-Cookie").First(c => c.StartsWith("ASP.NET_SessionId")).Split(';')[0];
+        }
+
+        /// <summary>
+        /// 以会员李四请求，有表单时POST
+        /// </summary>
+        private static HttpResponseMessage Send(string url, string form = null)
+        {
+            var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url);
+            if (form != null)
+                request.Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
+            request.Headers.Add("Cookie", Member);
+            return Http.SendAsync(request).Result;
         }
 
         private static string Sql(string sql, string orderNo = "")
@@ -33,7 +53,7 @@ namespace BELTETRA.Tests
 
         private static string Points()
         {
-            return Sql("select points from member where memberid = 1011000000");
+            return Sql("select points from member where memberid = 1011000001");
         }
 
         /// <summary>
@@ -45,12 +65,12 @@ namespace BELTETRA.Tests
         }
 
         /// <summary>
-        /// 下单，返回订单号
+        /// 下单，返回订单号(出错时为空)
         /// </summary>
         private static string Book(int id, string persons, int reward)
         {
-            var response = Post("InputOrderData", "Id=" + id + "&PlayDate=" + DateTime.Today.AddDays(5).ToString("yyyy-MM-dd") + "&PaymentType=1&AlreadyReward=" + reward + "&BookPersonInforamtion=" + persons + "|");
-            return Regex.Match(response.Headers.Location.ToString(), "/Piao/booking\\?ordersNo=(\\d+)$").Groups[1].Value;
+            var response = Send("InputOrderData", "Id=" + id + "&PlayDate=" + DateTime.Today.AddDays(5).ToString("yyyy-MM-dd") + "&PaymentType=1&AlreadyReward=" + reward + "&BookPersonInforamtion=" + persons + "|");
+            return Regex.Match(response.Headers.Location?.ToString() ?? "", "/Piao/booking\\?ordersNo=(\\d+)$").Groups[1].Value;
         }
 
         [Fact]
@@ -82,24 +102,25 @@ namespace BELTETRA.Tests
         [Fact]
         public void CheckShowsPersonsPointsAndTodayByDefault()
         {
-            string html = Post("check", "Id=1&BookNum=1,2|2,1|").Content.ReadAsStringAsync().Result;
+            string html = Send("check", "Id=1&BookNum=1,2|2,1|").Content.ReadAsStringAsync().Result;
             Assert.Contains("游玩日期 " + DateTime.Today.ToShortDateString(), html);
             Assert.Contains("成人2人", html);
             Assert.Contains("可用积分 " + Points(), html);
             Assert.Contains("name=\"BookPersonInforamtion\" value=\"1,2|2,1|\"", html);
-            Assert.Contains("出错了", Post("check", "Id=1").Content.ReadAsStringAsync().Result);
+            Assert.Contains("出错了", Send("check", "Id=1").Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
         public void PlainTicketOrderFollowsThePriceRules()
         {
             string orderNo = Book(1, "1,2|2,1", 20);
-            Assert.Contains("金额 ￥400.00 积分抵扣 ￥20.00 应付 ￥380.00", Get("booking?ordersNo=" + orderNo));
+            Assert.Contains("金额 ￥400.00 积分抵扣 ￥20.00 应付 ￥380.00", Get("booking?ordersNo=" + orderNo, "Cookie", Member));
+            Assert.Contains("出错了", Get("booking?ordersNo=" + orderNo));
             Assert.Equal("1:400.00:225.00:20.00:15.00:155.00 0:0.00:225.00:0.00:0.00:155.00",
                 Sql("select string_agg(concat_ws(':', isparent, amount, cost, rebate, award, profit), ' ' order by ticketorderno) from tkt_order where orderno = @o", orderNo));
             Assert.Equal("成人票:2:320.00:150.00 小孩票:1:80.00:75.00",
                 Sql("select string_agg(concat_ws(':', persontype, pagecount, amount, totalcost), ' ' order by orderdetailcode) from tkt_orderdetail where orderno = @o", orderNo));
-            Assert.Equal("400.00:225.00", Sql("select tolre || ':' || toldue from orders where orderno = @o", orderNo));
+            Assert.Equal("400.00:225.00:1011000001:李四:13900000000", Sql("select concat_ws(':', tolre, toldue, linkman, linkmanname, linknum) from orders where orderno = @o", orderNo));
         }
 
         [Fact]
@@ -114,7 +135,7 @@ namespace BELTETRA.Tests
         public void PayToSendsWhatIsLeftToTheGateway()
         {
             string orderNo = Book(1, "1,1", 60);
-            string location = Http.GetAsync("PayTo?orderNo=" + orderNo).Result.Headers.Location.ToString();
+            string location = Send("PayTo?orderNo=" + orderNo).Headers.Location.ToString();
             Assert.StartsWith("https://pay.payment-gateway.example/PayMent.aspx?orderNo=" + orderNo + "&", location);
             Assert.Contains("&total_fee=100.00&", location);
             Assert.Equal("0", Sql("select state from orders where orderno = @o", orderNo));
@@ -125,17 +146,21 @@ namespace BELTETRA.Tests
         {
             decimal points = decimal.Parse(Points());
             string orderNo = Book(2, "1,1", 80);
-            Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Http.GetAsync("PayTo?orderNo=" + orderNo).Result.Headers.Location.ToString());
+            Assert.Equal("", Book(1, "1,2", 301));
+            Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Send("PayTo?orderNo=" + orderNo).Headers.Location.ToString());
+            Send("PayTo?orderNo=" + orderNo);
             Assert.Equal("2 1", Paid(orderNo));
             Assert.Equal(points - 80, decimal.Parse(Points()));
-            Assert.Contains("13800000000\t张三您好，您的订单（" + orderNo + "）已付款成功！", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../src/online/mdwww/App_Data/sms.log")));
+            Assert.Contains("13900000000\t李四您好，您的订单（" + orderNo + "）已付款成功！", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../src/online/mdwww/App_Data/sms.log")));
         }
 
         [Fact]
         public void GatewayReturnPaysTheOrder()
         {
             string orderNo = Book(1, "1,1", 0);
-            Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Http.GetAsync("PayTo?Type=1&OrderNo='" + orderNo + "'").Result.Headers.Location.ToString());
+            Assert.Contains("出错了", Http.GetAsync("PayTo?Type=1&OrderNo='" + orderNo + "'").Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal("0 0", Paid(orderNo));
+            Assert.Equal("/Piao/PaySuccess?orderNo=" + orderNo + "&payType=1", Send("PayTo?Type=1&OrderNo='" + orderNo + "'").Headers.Location.ToString());
             Assert.Equal("2 1", Paid(orderNo));
         }
 

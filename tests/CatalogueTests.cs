@@ -115,7 +115,7 @@ namespace BELTETRA.Tests
             Assert.Contains("OFFSET must not be negative", html);
         }
 
-        private static string Encrypt(string text)
+        internal static string Encrypt(string text)
         {
             using (var aes = Aes.Create())
             {

@@ -159,22 +159,23 @@ namespace BELTETRA.Biz.MenPiao
         }
 
         /// <summary>
-        /// 订单的主门票订单，带联系人和手机
+        /// 当前会员订单的主门票订单，带联系人和手机
         /// </summary>
         public Tkt_OrderModel GetOrderInformation(string orderNo)
         {
             using (var c = DBTools.Open())
-                return c.QueryFirst<Tkt_OrderModel>("select t.*, o.linkmanname as linkman, o.linknum as ordermobile from tkt_order t join orders o on o.orderno = t.orderno where t.orderno = @orderNo and t.isparent = 1", new { orderNo });
+                return c.QueryFirst<Tkt_OrderModel>("select t.*, o.linkmanname as linkman, o.linknum as ordermobile from tkt_order t join orders o on o.orderno = t.orderno where t.orderno = @orderNo and t.isparent = 1 and o.linkman = @memberId",
+                    new { orderNo, GlobalContext.Current.memberOnlineInfo?.memberId });
         }
 
         /// <summary>
-        /// 支付后：订单状态、门票订单已付，扣除会员积分
+        /// 支付后：扣除会员积分(订单尚未是该状态时)，订单状态、门票订单已付
         /// </summary>
         public void UpdateOrderInformationByPay(Tkt_OrderModel model, int state, string accountId)
         {
             using (var c = DBTools.Open())
-                c.Execute("update orders set state = @state where orderno = @OrderNo; update tkt_order set paystatus = 1 where orderno = @OrderNo;"
-                    + " update member set points = points - @Rebate where accountid = @accountId", new { state, model.OrderNo, model.Rebate, accountId });
+                c.Execute("update member set points = points - @Rebate where accountid = @accountId and exists (select 1 from orders where orderno = @OrderNo and state <> @state);"
+                    + " update orders set state = @state where orderno = @OrderNo; update tkt_order set paystatus = 1 where orderno = @OrderNo", new { state, model.OrderNo, model.Rebate, accountId });
         }
     }
 }

@@ -31,4 +31,4 @@ insert into ticket (ticketcode, name, area, tags, tiqiandays, issuit, returnrewa
 insert into suit_quota values ('T0007', 'T0007-1', '青城山', '60', 45), ('T0007', 'T0007-2', '都江堰', '50', 55);
 insert into ticket_price select id, current_date + d, sellprice from ticket, generate_series(0, 99) d;
 insert into theme (name) values ('山水'), ('古迹'), ('温泉'), ('主题乐园');
-insert into member values (1011000000, '1011000000', '张三', '13800000000', 500);
+insert into member values (1011000000, '1011000000', '张三', '13800000000', 500), (1011000001, '1011000001', '李四', '13900000000', 300);

@@ -51,7 +51,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
         /// </summary>
         public MemberModel MemberModel
         {
-            get { return MemberProxy.Current.GetMemberByMemberId(AccountID); }
+            get { return MemberProxy.Current.GetMemberByMemberId(MEMBERID.ToString()); }
         }
         public PiaoController(IOnLineDescriptionService onLineDescriptionService, IOnLineMenPiaoOrderManagerService onLineMenPiaoOrderManagerService)
         {
@@ -339,6 +339,8 @@ namespace BELTETRA.Online.MenPiao.Controllers
                 s.PaymentType = qModel.PaymentType;
                 s.AlreadyReward = qModel.AlreadyReward;
                 s.ordersModel = GetOrdersModel(s);
+                if (Convertor.ToDecimal(s.AlreadyReward, 0) > Math.Min(MemberModel.Points, s.ordersModel.TolRe))
+                    throw new Exception("使用积分不能超过可用积分和订单金额");
                 s.TktOrderModelList = getTktOrderModels(s);
                 s.TktOrderDetailModels = GetTktOrderDetailModels(s);
                 //插入数据
