@@ -86,13 +86,13 @@ namespace BELTETRA.Online.MenPiao.Controllers
                 OnLineDescriptionQModel qModel = new OnLineDescriptionQModel { AreaCode = "31" };
                 OnLineDescriptionQModel MYQModel = new OnLineDescriptionQModel { AreaCode = "32" };
                 OnLineDescriptionQModel XLQModel = new OnLineDescriptionQModel { AreaCode = "33" };
-                OnLineDescriptionQModel strQModel = new OnLineDescriptionQModel
+                OnLineDescriptionQModel viewQModel = new OnLineDescriptionQModel
                 {
                     DescriptionModels = _onLineDescriptionService.GetRecommendTicketByArea(qModel),
                     DescriptionModels2 = _onLineDescriptionService.GetRecommendTicketByArea(MYQModel),
                     DescriptionModels1 =_onLineDescriptionService.GetRecommendTicketByArea(XLQModel)
                 };
-                return View(strQModel);
+                return View(viewQModel);
             }
             catch (System.Exception)
             {
@@ -109,8 +109,8 @@ namespace BELTETRA.Online.MenPiao.Controllers
         {
             #region 热门景点
             OnLineDescriptionQModel qModel = new OnLineDescriptionQModel { IsHot = "1" };
-            OnLineDescriptionQModel strQModel = new OnLineDescriptionQModel { DescriptionModels = _onLineDescriptionService.GetHotTicket(qModel) };
-            return View(strQModel);
+            OnLineDescriptionQModel viewQModel = new OnLineDescriptionQModel { DescriptionModels = _onLineDescriptionService.GetHotTicket(qModel) };
+            return View(viewQModel);
             #endregion
         }
 
@@ -120,8 +120,8 @@ namespace BELTETRA.Online.MenPiao.Controllers
         public ActionResult PiaoTheme()
         {
             #region 主题游乐
-            OnLineDescriptionQModel strQModel = new OnLineDescriptionQModel { ThemeModels = _onLineDescriptionService.GetCommTheme() };
-            return View(strQModel);
+            OnLineDescriptionQModel viewQModel = new OnLineDescriptionQModel { ThemeModels = _onLineDescriptionService.GetCommTheme() };
+            return View(viewQModel);
             #endregion
         }
        
@@ -132,8 +132,8 @@ namespace BELTETRA.Online.MenPiao.Controllers
         {
             #region 特价景点
             OnLineDescriptionQModel qModel = new OnLineDescriptionQModel { IsLow = "1" };
-            OnLineDescriptionQModel sURQModel = new OnLineDescriptionQModel { DescriptionModels = _onLineDescriptionService.GetSpecialTicket(qModel) };
-            return View(sURQModel);
+            OnLineDescriptionQModel viewQModel = new OnLineDescriptionQModel { DescriptionModels = _onLineDescriptionService.GetSpecialTicket(qModel) };
+            return View(viewQModel);
             #endregion
         }
         /// <summary>
@@ -202,23 +202,23 @@ namespace BELTETRA.Online.MenPiao.Controllers
         public ActionResult HistoryPiao()
         {
             #region 浏览记录
-            Dictionary<string, string> li = new Dictionary<string, string>();
-            int a = 0;
+            Dictionary<string, string> history = new Dictionary<string, string>();
+            int count = 0;
 
             for (int i = 0; i < Request.Cookies.Count; i++)
             {
 
-                if (a < 6)
+                if (count < 6)
                 {
                     if (Request.Cookies[i].Name.Contains("Ticketliulan"))
                     {
 
-                        if (!li.Keys.Contains(HttpUtility.UrlDecode(Request.Cookies[i].Values.AllKeys[0])))
+                        if (!history.Keys.Contains(HttpUtility.UrlDecode(Request.Cookies[i].Values.AllKeys[0])))
                         {
 
-                            li.Add(HttpUtility.UrlDecode(Request.Cookies[i].Values.AllKeys[0]), HttpUtility.UrlDecode(Request.Cookies[i].Values[0]));
+                            history.Add(HttpUtility.UrlDecode(Request.Cookies[i].Values.AllKeys[0]), HttpUtility.UrlDecode(Request.Cookies[i].Values[0]));
 
-                            a++;
+                            count++;
                         }
 
                     }
@@ -226,7 +226,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
 
             }
             OnLineDescriptionQModel qmodel = new OnLineDescriptionQModel();
-            qmodel.TicketHistoryList = li;
+            qmodel.TicketHistoryList = history;
             #endregion
             return View(qmodel);
         }
@@ -517,7 +517,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
             int page = GetPageAmount(model);
 
             //主订单
-            Tkt_OrderModel OrderModel = new Tkt_OrderModel
+            Tkt_OrderModel mainOrderModel = new Tkt_OrderModel
             {
                 TicketOrderNo = DBTools.GetSeqNo("05", "M", "1"),
                 OrderNo = model.ordersModel.OrderNo,
@@ -541,7 +541,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
                 Profit = GetAmount(model, 0, 0.0m) - GetAllCost(model, 0) - Convertor.ToDecimal(model.AlreadyReward, 0)
             };
 
-            TktOrderModelList.Add(OrderModel);
+            TktOrderModelList.Add(mainOrderModel);
             if (model.descriptionModel.IsSuit == 0)
             {
                 //子订单
@@ -608,13 +608,13 @@ namespace BELTETRA.Online.MenPiao.Controllers
             if (model.descriptionModel.IsSuit == 1)
             {
 
-                decimal a = model.descriptionModel.SuitQuotaModel.Sum(
+                decimal suitCost = model.descriptionModel.SuitQuotaModel.Sum(
                     x => Convertor.ToDecimal(x.Cost, 0));
                 foreach (var child in arr)
                 {
                     string[] detail = child.Split(',');
 
-                    amount += Convertor.ToInt(detail[1]) * a;//对应的类别 值乘以价格
+                    amount += Convertor.ToInt(detail[1]) * suitCost;//对应的类别 值乘以价格
                 }
                 return amount;
             }
@@ -678,7 +678,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
         private decimal GetReadyAmount(TicketOrderQModel model, int type, decimal? profit)
         {
             decimal amount = 0m;
-            decimal yd = Convertor.ToDecimal(model.AlreadyReward, 0);
+            decimal alreadyReward = Convertor.ToDecimal(model.AlreadyReward, 0);
             string[] arr = model.BookPersonInforamtion.Split('|');//对数据进行拆分，{0,2}对应的是规则表中的一行记录
             foreach (var child in arr)
             {
@@ -690,7 +690,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
                 if (Convertor.ToInt(detail[0]) == 3)
                     amount += Convertor.ToDecimal(model.descriptionModel.OnLinePiaoQModel.OtherPrice, 0) * Convertor.ToInt(detail[1]);
             }
-            amount -= yd;
+            amount -= alreadyReward;
             if (type == 1)
             {
                 amount = Math.Round(Convertor.ToDecimal(amount * profit) / 100, 2);
@@ -709,12 +709,12 @@ namespace BELTETRA.Online.MenPiao.Controllers
         {
             decimal award = 0m;
             string[] arr = model.BookPersonInforamtion.Split('|');//对数据进行拆分，{0,2}对应的是规则表中的一行记录
-            decimal abc = model.descriptionModel.ReturnReward == null ? 0 : Convertor.ToDecimal(model.descriptionModel.ReturnReward, 0);
+            decimal returnReward = model.descriptionModel.ReturnReward == null ? 0 : Convertor.ToDecimal(model.descriptionModel.ReturnReward, 0);
             foreach (var child in arr)
             {
                 string[] detail = child.Split(',');
 
-                award += Convertor.ToInt(detail[1]) * abc;//对应的类别 值乘以返点
+                award += Convertor.ToInt(detail[1]) * returnReward;//对应的类别 值乘以返点
             }
 
             return award;//返回总返点
@@ -837,10 +837,10 @@ namespace BELTETRA.Online.MenPiao.Controllers
         /// <param name="TktId"></param>
         private void SaveHistoryPiao(int TktId, string areaId, string tktName)
         {
-            HttpCookie rabc = new HttpCookie(HttpUtility.UrlEncode("Ticketliulan" + TktId));
-            rabc.Expires = DBTools.GetSysDate().AddDays(1);
-            rabc.Values.Add(HttpUtility.UrlEncode(TktId.ToString() + "," + areaId), HttpUtility.UrlEncode(tktName));
-            Response.Cookies.Add(rabc);
+            HttpCookie cookie = new HttpCookie(HttpUtility.UrlEncode("Ticketliulan" + TktId));
+            cookie.Expires = DBTools.GetSysDate().AddDays(1);
+            cookie.Values.Add(HttpUtility.UrlEncode(TktId.ToString() + "," + areaId), HttpUtility.UrlEncode(tktName));
+            Response.Cookies.Add(cookie);
         }
 
 
