@@ -404,22 +404,20 @@ namespace BELTETRA.Online.MenPiao.Controllers
             {
                 var Type = Request.QueryString["Type"];
                 TicketOrderQModel s = new TicketOrderQModel();
-                string order = orderNo;
-                string pay = payType;
                 if (string.IsNullOrEmpty(Type))
                 {
                     if (string.IsNullOrEmpty(orderNo))
                     {
                         Response.Redirect("");
                     }
-                    s.tkt_orderModel = _onLineMenPiaoOrderManagerService.GetOrderInformation(order);
+                    s.tkt_orderModel = _onLineMenPiaoOrderManagerService.GetOrderInformation(orderNo);
 
                     string url = "https://pay.payment-gateway.example/PayMent.aspx?orderNo={0}&platform=alipay&body={1}&subject={2}&total_fee={3}&URL={4}";
                     string body = HttpUtility.UrlEncode("示例旅游网站", System.Text.Encoding.GetEncoding("GB2312"));
                     string subject = HttpUtility.UrlEncode(s.tkt_orderModel.Name, System.Text.Encoding.GetEncoding("GB2312"));
-                    url = string.Format(url, s.tkt_orderModel.OrderNo, body, subject, Convertor.ToDecimal(s.tkt_orderModel.Amount - s.tkt_orderModel.Rebate).ToString("0.00"), Request.Url);
-                    decimal m_PayAmount = Convertor.ToDecimal(s.tkt_orderModel.Amount - s.tkt_orderModel.Rebate);
-                    if (m_PayAmount > 0)
+                    url = string.Format(url, s.tkt_orderModel.OrderNo, body, subject, (s.tkt_orderModel.Amount - s.tkt_orderModel.Rebate).ToString("0.00"), Request.Url);
+                    decimal payAmount = s.tkt_orderModel.Amount - s.tkt_orderModel.Rebate;
+                    if (payAmount > 0)
                         Response.Redirect(url);
                     else
                     {
@@ -436,7 +434,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
                     {
                         try
                         {
-                            var t = Request.QueryString["OrderNo"].ToString().Substring(1, Request.QueryString["OrderNo"].ToString().Length - 2);
+                            var t = Request.QueryString["OrderNo"].Substring(1, Request.QueryString["OrderNo"].Length - 2);
                             s.tkt_orderModel = _onLineMenPiaoOrderManagerService.GetOrderInformation(t);
                             SendMessage(s.tkt_orderModel, 1);
                             _onLineMenPiaoOrderManagerService.UpdateOrderInformationByPay(s.tkt_orderModel, 2, MemberModel.AccountId);
@@ -709,7 +707,7 @@ namespace BELTETRA.Online.MenPiao.Controllers
         {
             decimal award = 0m;
             string[] arr = model.BookPersonInforamtion.Split('|');//对数据进行拆分，{0,2}对应的是规则表中的一行记录
-            decimal returnReward = model.descriptionModel.ReturnReward == null ? 0 : Convertor.ToDecimal(model.descriptionModel.ReturnReward, 0);
+            decimal returnReward = Convertor.ToDecimal(model.descriptionModel.ReturnReward, 0);
             foreach (var child in arr)
             {
                 string[] detail = child.Split(',');
